@@ -17,7 +17,9 @@ namespace Jaldalix.OxLogger
             Info,
             Warning,
             Exception,
-            Critical
+            Critical,
+            Success,
+            Error
         }
 
         #endregion
@@ -254,8 +256,7 @@ namespace Jaldalix.OxLogger
         private static string GetType(MessageType messageType)
         {
             string messageTypeString = Convert.ToString(messageType);
-            // Keeps only the first letter of the enum name, e.g. "Warning" becomes "W". The four
-            // values start with different letters, so each letter stays distinct.
+            // Keeps only the first letter of the enum name, e.g. "Warning" becomes "W".
             string result = messageTypeString.Remove(1);
             return result;
         }

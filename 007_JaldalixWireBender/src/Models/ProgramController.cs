@@ -14,7 +14,7 @@ namespace Jaldalix.WireBender.Models
   /// </summary>
   public class ProgramController
   {
-    private IProgress<int> _progress;
+    private Jaldalix.SelbeNia.IProgress<int> _progress;
     private int _commandIndex;
     private int _commandLastIndex;
     private List<ICommand> _commands;
@@ -66,7 +66,7 @@ namespace Jaldalix.WireBender.Models
       _commandSwatch = new Stopwatch();
     }
 
-    public void StartProgram(List<ICommand> commands, IProgress<int> progress)
+    public void StartProgram(List<ICommand> commands, Jaldalix.SelbeNia.IProgress<int> progress)
     {
       // Assigned before the running check, so a second call during a run only swaps the progress
       // reporter.
