@@ -119,18 +119,22 @@ namespace Modbus.Device
             frame[request.Length] = Lo(crc);
             frame[request.Length + 1] = Hi(crc);
 
-            for (var attempt = 0; ; attempt++)
+            // One exchange at a time on the line, whichever thread asks.
+            lock (_serialPort)
             {
-                try
+                for (var attempt = 0; ; attempt++)
                 {
-                    _serialPort.DiscardInBuffer();
-                    _serialPort.Write(frame, 0, frame.Length);
-                    return ReadReply(request[0], request[1], dataLength);
-                }
-                catch (Exception ex) when (ex is TimeoutException || ex is InvalidDataException)
-                {
-                    if (attempt >= Transport.Retries) throw;
-                    Thread.Sleep(Transport.WaitToRetryMilliseconds);
+                    try
+                    {
+                        _serialPort.DiscardInBuffer();
+                        _serialPort.Write(frame, 0, frame.Length);
+                        return ReadReply(request[0], request[1], dataLength);
+                    }
+                    catch (Exception ex) when (ex is TimeoutException || ex is InvalidDataException)
+                    {
+                        if (attempt >= Transport.Retries) throw;
+                        Thread.Sleep(Transport.WaitToRetryMilliseconds);
+                    }
                 }
             }
         }
