@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using Jaldalix.OxSettingsManager;
@@ -62,7 +63,9 @@ namespace WireBender.Tests
         public void ProgramRunsForTwoCyclesWithProgressAndCycles()
         {
             Connect();
-            var commands = new ProgramParser(new CommandFactory(_repository), new Preprocessor()).ParseCode(
+            var parser = new ProgramParser(new CommandFactory(_repository), new Preprocessor());
+            Assert.Equal(3, parser.ParseCode(File.ReadAllText("Intro.wb")).Count);
+            var commands = parser.ParseCode(
                 string.Join(Environment.NewLine,
                             "// every kind of command",
                             "#1=200",

@@ -5,7 +5,7 @@ using Jaldalix.OxDialogsProvider;
 using Jaldalix.SelbeNia;
 using Jaldalix.OxLogger;
 using Jaldalix.OxSettingsManager;
-using Jaldalix.OxStepMotors;
+using Jaldalix.StepMotors;
 using Jaldalix.WireBender.Models;
 using Jaldalix.WireBender.ViewModels;
 

@@ -30,7 +30,7 @@ namespace Jaldalix.WireBender.ViewModels
         private readonly IFileDialogProvider _fileDialogProvider;
         private readonly ProgramController _programController;
         private readonly ProgramParser _programParser;
-        private readonly IProgress<int> _progressNotifier;
+        private readonly Jaldalix.SelbeNia.IProgress<int> _progressNotifier;
         private readonly SerialPortControl _serialPortControl;
         private readonly StepMotorRepository _stepMotorRepository;
         private readonly StepMotorSettingsViewModel _stepMotorSettingsViewModel;
@@ -80,7 +80,7 @@ namespace Jaldalix.WireBender.ViewModels
             _serialPortControl = new SerialPortControl();
             // Progress<T> captures the synchronization context of the constructing thread, so
             // reports from the running program update Progress on the UI thread.
-            _progressNotifier = new Progress<Int32>(i => Progress = i);
+            _progressNotifier = new Jaldalix.SelbeNia.Progress<Int32>(i => Progress = i);
             _commands = new List<ICommand>();
             UpdatePorts();
             // The relative path is resolved against the working directory, and a missing file

@@ -12,6 +12,7 @@ namespace Jaldalix.WireBender.Views
 		public MainView()
 		{
 			InitializeComponent();
+			HighlighterManager.Instance.Highlighters["WBCODE"] = new WbCodeHighlighter();
 			CodeBox.CurrentHighlighter = HighlighterManager.Instance.Highlighters["WBCODE"];
 		}
 

@@ -1,0 +1,10 @@
+namespace Jaldalix.WireBender.Views
+{
+	public partial class StepMotorSettingsView
+	{
+		public StepMotorSettingsView()
+		{
+			InitializeComponent();
+		}
+	}
+}
