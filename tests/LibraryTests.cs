@@ -112,6 +112,26 @@ namespace WireBender.Tests
         }
 
         [Fact]
+        public void MonitorKeepsPollingAfterAPollThrows()
+        {
+            var polls = 0;
+            var turnedOn = new ManualResetEventSlim();
+            var monitor = new Jaldalix.StepMotors.Monitors.Monitor(
+                () => Interlocked.Increment(ref polls) == 1 ? throw new IOException() : true, 50);
+            monitor.TurnedOn += (sender, args) => turnedOn.Set();
+
+            monitor.Start();
+            try
+            {
+                Assert.True(turnedOn.Wait(5000));
+            }
+            finally
+            {
+                monitor.Stop();
+            }
+        }
+
+        [Fact]
         public void ModbusDriverRefusesCallsBeforeConnectAndAPortThatDoesNotExist()
         {
             var driver = new ModbusDriver("/dev/ttyNoSuchPort");

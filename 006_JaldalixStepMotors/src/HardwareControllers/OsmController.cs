@@ -426,7 +426,7 @@ namespace Jaldalix.StepMotors.HardwareControllers
             if (!_isDeviceNotFound)
             {
                 _isDeviceNotFound = true;
-                Log.Write("Device not found", this, Log.MessageType.Success);
+                Log.Write("Device not found", this, Log.MessageType.Error);
 
                 EventHandler handler = DeviceNotFound;
                 if (handler != null) handler(this, e);

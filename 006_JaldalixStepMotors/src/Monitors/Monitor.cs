@@ -1,4 +1,5 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Timers;
 using Timer = System.Timers.Timer;
 
@@ -52,8 +53,9 @@ namespace Jaldalix.StepMotors.Monitors
 
         /// <summary>
         /// System.Timers.Timer raises Elapsed on a thread-pool thread, so handlers run off the
-        /// caller's thread and can overlap when a poll outlasts the interval.
+        /// caller's thread. Polls that overlap when one outlasts the interval run one at a time.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         protected virtual void TimerElapsed(object sender, ElapsedEventArgs e)
         {
             try
@@ -76,9 +78,8 @@ namespace Jaldalix.StepMotors.Monitors
             }
             catch (Exception)
             {
-                // Any exception, from the polled method or from a handler, stops polling without
-                // being reported.
-                Stop();
+                // An exception, from the polled method or from a handler, ends only this poll;
+                // polling goes on until Stop.
             }
         }
 

@@ -27,5 +27,11 @@ namespace Jaldalix.StepMotors.Motors
             // Start resets the monitor to off, so the first "on" reading raises CommandIsDone.
             _sensorMonitor.Start();
         }
+
+        public override void Stop()
+        {
+            _sensorMonitor.Stop();
+            base.Stop();
+        }
     }
 }

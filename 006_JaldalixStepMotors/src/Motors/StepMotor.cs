@@ -160,14 +160,14 @@ namespace Jaldalix.StepMotors.Motors
         /// </summary>
         protected void SetOptimalDecelerationSteps(uint numbersOfSteps) // 15 steps for 100 = 15% !
         {
-            ushort steps = (ushort)(0.15 * numbersOfSteps);
+            uint steps = (uint)(0.15 * numbersOfSteps);
 
             if (steps > MaxDecelerationSteps)
             {
                 steps = MaxDecelerationSteps;
             }
 
-            MotorController.SetDecelerationSteps(steps);
+            MotorController.SetDecelerationSteps((ushort)steps);
         }
 
         private bool GetPositionIsSet()
