@@ -22,9 +22,9 @@ namespace WireBender.Tests
         public void PausesCommentsAndDefinesParse()
         {
             var commands = CreateParser().ParseCode(string.Join(Environment.NewLine,
-                "// pauses", "#1=2", "", "ps:#1", "ps:1 // one second", "#2=5 // ps:7"));
+                "// pauses", "#1=2", "#10=3", "", "ps:#1", "ps:1 // one second", "#2=5 // ps:7", "ps:#10"));
 
-            Assert.Equal(new[] { "Пауза 2 с", "Пауза 1 с" }, commands.Select(c => c.ToString()));
+            Assert.Equal(new[] { "Пауза 2 с", "Пауза 1 с", "Пауза 3 с" }, commands.Select(c => c.ToString()));
         }
 
         [Fact]

@@ -126,6 +126,13 @@ namespace WireBender.Tests
 
             controller.UnPauseProgram();
             Assert.True(complete.Wait(5000));
+
+            complete.Reset();
+            var move = parser.ParseCode("a:200 tm:1");
+            _commands.Disconnect();
+            controller.StartProgram(move, new Jaldalix.SelbeNia.Progress<int>(i => { }));
+            Assert.True(complete.Wait(5000));
+            Assert.False(controller.ProgramIsRun);
         }
 
         [Fact]

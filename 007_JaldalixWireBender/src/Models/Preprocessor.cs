@@ -26,13 +26,13 @@ namespace Jaldalix.WireBender.Models
         var matchString = match.ToString();
         var key = Regex.Match(matchString, "[#][\\d]+").Value;
         var value = Regex.Match(matchString, "[=][-]?[\\d]+").Value.Replace("=", string.Empty);
-        code = code.Replace(key, value);
+        code = Regex.Replace(code, key + "(?![\\d])", value);
       }
     }
 
     private void RemoveWhitespace(ref string code)
     {
-      code = Regex.Replace(code, "[ +|\\t+]", " ");
+      code = Regex.Replace(code, "[ \\t]+", " ");
     }
 
     private void RemoveComment(ref string code)

@@ -69,10 +69,10 @@ namespace Jaldalix.WireBender.Models
     public void StartProgram(List<ICommand> commands, Jaldalix.SelbeNia.IProgress<int> progress)
     {
       // Assigned before the running check, so a second call during a run only swaps the progress
-      // reporter.
+      // reporter. An empty list starts nothing.
       _progress = progress;
 
-      if (ProgramIsRun)
+      if (ProgramIsRun || commands.Count == 0)
       {
         return;
       }
@@ -94,9 +94,11 @@ namespace Jaldalix.WireBender.Models
 
     public void StopProgram()
     {
-      ProgramIsRun = false;
       ProgramIsPaused = false;
-      CompleteProgram();
+      if (ProgramIsRun)
+      {
+        CompleteProgram();
+      }
     }
 
     public void PauseProgram()
@@ -166,9 +168,18 @@ namespace Jaldalix.WireBender.Models
       _progress.Report(100 * (_commandIndex + 1) / _commands.Count);
       var command = _commands[_commandIndex];
       Log.Write(string.Format("Команда #{0}: {1}", _commandIndex + 1, command));
-      // Prepare sends the settings and subscribes to the motor before Run starts the motion.
-      command.Prepare();
-      command.Run();
+      // Prepare sends the settings and subscribes to the motor before Run starts the motion. A
+      // command that fails ends the program.
+      try
+      {
+        command.Prepare();
+        command.Run();
+      }
+      catch (Exception)
+      {
+        Log.Write(string.Format("Ошибка выполнения команды #{0}", _commandIndex + 1));
+        CompleteProgram();
+      }
     }
 
     private void CommandComplete()

@@ -50,6 +50,7 @@ namespace Jaldalix.WireBender.ViewModels
         private String _codeText;
         private List<ICommand> _commands;
         private String _logOutput;
+        private readonly Object _logOutputSync = new Object();
         private Int32 _progress;
         private String _projectName;
         private String _selectedPort;
@@ -411,7 +412,7 @@ namespace Jaldalix.WireBender.ViewModels
 
         /// <summary>
         /// When there are unsaved changes, Yes saves and then closes, No closes without saving, and
-        /// a null answer (Cancel) keeps the window open.
+        /// a null answer (Cancel) or a cancelled save keeps the window open.
         /// </summary>
         public override void CanClose(Action<bool> callback)
         {
@@ -426,7 +427,7 @@ namespace Jaldalix.WireBender.ViewModels
                     if (answerValue == result)
                     {
                         SaveProject();
-                        callback(true);
+                        callback(!_codeIsChanged);
                     }
                     else
                     {
@@ -500,6 +501,7 @@ namespace Jaldalix.WireBender.ViewModels
         private void SaveProjectFile(String projectFile)
         {
             File.WriteAllText(projectFile, CodeText);
+            _codeIsChanged = false;
             ProjectName = Path.GetFileNameWithoutExtension(projectFile);
         }
 
@@ -539,18 +541,21 @@ namespace Jaldalix.WireBender.ViewModels
 
         private void AddToLog(String message)
         {
-            // Appends on a background task. Any exception while appending replaces the whole log
-            // with a single notice.
+            // Appends on a background task, one task at a time. Any exception while appending
+            // replaces the whole log with a single notice.
             Task.Factory.StartNew(() =>
                                   {
-                                      try
+                                      lock (_logOutputSync)
                                       {
-                                          LogOutput = LogOutput + Environment.NewLine + message;
-                                      }
-                                      catch (Exception)
-                                      {
-                                          LogOutput = String.Empty;
-                                          LogOutput = LogOutput + Environment.NewLine + "Лог переполнился и был очищен";
+                                          try
+                                          {
+                                              LogOutput = LogOutput + Environment.NewLine + message;
+                                          }
+                                          catch (Exception)
+                                          {
+                                              LogOutput = String.Empty;
+                                              LogOutput = LogOutput + Environment.NewLine + "Лог переполнился и был очищен";
+                                          }
                                       }
                                   }, TaskCreationOptions.PreferFairness);
         }
