@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Jaldalix.OxLogger;
 using Jaldalix.OxSettingsManager;
@@ -35,9 +36,10 @@ namespace WireBender.Tests
                 Assert.EndsWith(" готово", received);
                 Assert.Equal(received, File.ReadAllLines(file).Last());
 
+                Log.LogToFileEnabled = false;
+                Parallel.For(0, 1000000, i => Log.Write("p" + i));
                 for (var i = 0; i < 20; i++) Log.Write("m" + i);
-                Assert.Equal(15, Log.LastMessages.Count);
-                Assert.EndsWith("m19", Log.LastMessages.Last());
+                Assert.Equal(Enumerable.Range(5, 15).Select(i => " m" + i), Log.LastMessages.Select(m => m.Substring(m.LastIndexOf(' '))));
 
                 Log.LogToEventEnabled = Log.LogToFileEnabled = false;
                 Log.Write("dropped");

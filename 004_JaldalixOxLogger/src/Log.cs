@@ -166,12 +166,15 @@ namespace Jaldalix.OxLogger
                 // The width only ever grows. If the width is 10 and a 14-character prefix arrives,
                 // it becomes 14, and a later 9-character prefix is padded to 14, so message text
                 // lines up from then on.
-                if (first.Length > _maxLength)
+                lock (SyncObject)
                 {
-                    _maxLength = first.Length;
-                }
+                    if (first.Length > _maxLength)
+                    {
+                        _maxLength = first.Length;
+                    }
 
-                first = first.PadRight(_maxLength);
+                    first = first.PadRight(_maxLength);
+                }
             }
 
             var fullMessage = string.Format("{0} {1}", first, message);
@@ -187,11 +190,14 @@ namespace Jaldalix.OxLogger
             }
 
             // Keeps at most 15 entries: the oldest is removed after each enqueue that passes 15.
-            LastMessages.Enqueue(fullMessage);
-
-            if (LastMessages.Count > 15)
+            lock (SyncObject)
             {
-                LastMessages.Dequeue();
+                LastMessages.Enqueue(fullMessage);
+
+                if (LastMessages.Count > 15)
+                {
+                    LastMessages.Dequeue();
+                }
             }
         }
 
@@ -234,7 +240,7 @@ namespace Jaldalix.OxLogger
 
             if (handler != null)
             {
-                if (_messageAdded != null) _messageAdded(message, messageType);
+                handler(message, messageType);
             }
         }
 
@@ -250,7 +256,7 @@ namespace Jaldalix.OxLogger
 
         private static string GetData()
         {
-            return DateTime.Now.ToString("dd.MM.yyyy hh-mm-ss");
+            return DateTime.Now.ToString("dd.MM.yyyy HH-mm-ss");
         }
 
         private static string GetType(MessageType messageType)
