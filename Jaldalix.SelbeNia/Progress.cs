@@ -25,9 +25,9 @@ namespace Jaldalix.SelbeNia
             {
                 // Copied first so a handler removed concurrently cannot null the event between
                 // check and call.
-                var h = ProgressChanged;
-                if (h != null)
-                    h(value);
+                var handler = ProgressChanged;
+                if (handler != null)
+                    handler(value);
             }, null);
         }
     }
