@@ -17,8 +17,7 @@ namespace ZenneLix
 		{
 			var orderValue = Convert.ToString(value, 2); // номера двоичных бит начинаются справа (от младшего к старшему)
 			// A negative sbyte becomes a 16-bit binary string, so -1 gives 65535, not 255.
-			var converted = Convert.ToUInt16(orderValue, 2);	// -> беззнаковый байт
-			return converted;
+			return Convert.ToUInt16(orderValue, 2);	// -> беззнаковый байт
 		}
 
 		/// <summary>
@@ -32,8 +31,7 @@ namespace ZenneLix
 			// Above 127, only the last 8 bits are kept, so 255 becomes "11111111" and reads as -1;
 			// values up to 127 stay unchanged.
 			if (value > sbyte.MaxValue) orderValue = orderValue.Substring(orderValue.Length - 8); // не більший 8 бітів -> 1 байт
-			var converted = Convert.ToSByte(orderValue, 2);
-			return converted;
+			return Convert.ToSByte(orderValue, 2);
 		}
 
 		/// <summary>
@@ -45,8 +43,7 @@ namespace ZenneLix
 		{
 			var orderValue = Convert.ToString(value, 2); // номера двоичных бит начинаются справа (от младшего к старшему)
 			// Example: -1 gives sixteen 1 bits, which is 65535.
-			var converted = Convert.ToUInt16(orderValue, 2);	// беззнаковый байт
-			return converted;
+			return Convert.ToUInt16(orderValue, 2);	// беззнаковый байт
 		}
 
 		/// <summary>
@@ -58,8 +55,7 @@ namespace ZenneLix
 		{
 			var orderValue = Convert.ToString(value, 2); // номера двоичных бит начинаются справа (от младшего к старшему)
 			// A 16-character string with the top bit set is read as negative, so 65535 becomes -1.
-			var converted = Convert.ToInt16(orderValue, 2);
-			return converted;
+			return Convert.ToInt16(orderValue, 2);
 		}
 
 		/// <summary>
@@ -70,8 +66,7 @@ namespace ZenneLix
 		public static UInt32 TwoRegisterToUInt32(UInt16[] registers)
 		{
 			// registers[0] is the high word; for example 2 and 3 give 2 * 65536 + 3 = 131075.
-			var converted = ((uint)registers[0] * (1 << 16)) + registers[1];
-			return Convert.ToUInt32(converted);
+			return Convert.ToUInt32(((uint)registers[0] * (1 << 16)) + registers[1]);
 		}
 
 		/// <summary>
@@ -89,7 +84,7 @@ namespace ZenneLix
 			var holdingRegisters = new UInt16[2];
 			// Both branches give the same result for values up to 65535; for example 65536 becomes
 			// 1 and 0.
-			if (value > 65535)									// більший ніж два байти?
+			if (value > UInt16.MaxValue)							// більший ніж два байти?
 			{
 				holdingRegisters[0] = (UInt16)(value / 65536);	// старший час
 				holdingRegisters[1] = (UInt16)(value % 65536);	// младший час
@@ -128,9 +123,7 @@ namespace ZenneLix
 			var orderValue = Convert.ToString(signedValue, 2);
 			// Reuses the bit pattern, so -2 becomes 4294967294, which is 65535 and 65534.
 			var unsignedValue = Convert.ToUInt32(orderValue, 2);
-			var converted = UInt32ToTwoRegister(unsignedValue);
-
-			return converted;
+			return UInt32ToTwoRegister(unsignedValue);
 		}
 	}
 }

@@ -840,8 +840,7 @@ namespace ZenneLix
 		{
 			// Example: "Info: [value: 5 | slave address: 1 | register address 10 | type: UInt16]".
 			const string valuesTemplate = "Info: [value: {0} | slave address: {1} | register address {2} | type: {3}]";
-			string msg = String.Format(valuesTemplate, value, slaveAddress, registerAddress, valueType);
-			return msg;
+			return String.Format(valuesTemplate, value, slaveAddress, registerAddress, valueType);
 		}
 
 		/// <summary>
@@ -853,8 +852,7 @@ namespace ZenneLix
 		/// <returns>Information about preview call in the readable string  </returns>
 		private static string GenLogMessage(byte slaveAddress, ushort registerAddress, string valueType)
 		{
-			string msg = String.Format("Info: [slave address: {0} | register address {1} | type: {2}]", slaveAddress, registerAddress, valueType);
-			return msg;
+			return String.Format("Info: [slave address: {0} | register address {1} | type: {2}]", slaveAddress, registerAddress, valueType);
 		}
 
 		/// <summary>
