@@ -148,18 +148,18 @@ namespace Jaldalix.OxLogger
 
             if (DateMarked)
             {
-                date = string.Format("[{0}]", GetData());
+                date = string.Format("[{0}]", GetDate());
             }
             if (TypeMarked)
             {
-                messageTypeString = string.Format("[{0}]", GetType(messageType));
+                messageTypeString = string.Format("[{0}]", GetTypeLetter(messageType));
             }
             if (ClassNameMarked && currentObject != null)
             {
                 currentObjectString = string.Format("[{0}]", GetClassName(currentObject));
             }
 
-            var first = string.Format("{0}{1}{2}", date, messageTypeString, currentObjectString);
+            var prefix = string.Format("{0}{1}{2}", date, messageTypeString, currentObjectString);
 
             if (PaddingEnabled)
             {
@@ -168,16 +168,16 @@ namespace Jaldalix.OxLogger
                 // lines up from then on.
                 lock (SyncObject)
                 {
-                    if (first.Length > _maxLength)
+                    if (prefix.Length > _maxLength)
                     {
-                        _maxLength = first.Length;
+                        _maxLength = prefix.Length;
                     }
 
-                    first = first.PadRight(_maxLength);
+                    prefix = prefix.PadRight(_maxLength);
                 }
             }
 
-            var fullMessage = string.Format("{0} {1}", first, message);
+            var fullMessage = string.Format("{0} {1}", prefix, message);
 
             if (LogToEventEnabled)
             {
@@ -214,7 +214,7 @@ namespace Jaldalix.OxLogger
             {
                 // The ref flag lets finally release the monitor only if it was actually taken.
                 Monitor.Enter(SyncObject, ref gotLock);
-                AppentMessageToFile(message, FilePath);
+                AppendMessageToFile(message, FilePath);
             }
             finally
             {
@@ -225,7 +225,7 @@ namespace Jaldalix.OxLogger
         /// <summary>
         /// Добавляет информацию в файл.
         /// </summary>
-        private static void AppentMessageToFile(string message, string filePath)
+        private static void AppendMessageToFile(string message, string filePath)
         {
             // The file is opened in append mode, created if it does not exist, and closed after
             // every single line.
@@ -250,21 +250,19 @@ namespace Jaldalix.OxLogger
             // LastIndexOf returns -1 and Remove(0, 0) keeps the whole string.
             string nameString = currentObject.ToString();
             int lastDot = nameString.LastIndexOf('.');
-            string result = nameString.Remove(0, lastDot + 1);
-            return result;
+            return nameString.Remove(0, lastDot + 1);
         }
 
-        private static string GetData()
+        private static string GetDate()
         {
             return DateTime.Now.ToString("dd.MM.yyyy HH-mm-ss");
         }
 
-        private static string GetType(MessageType messageType)
+        private static string GetTypeLetter(MessageType messageType)
         {
             string messageTypeString = Convert.ToString(messageType);
             // Keeps only the first letter of the enum name, e.g. "Warning" becomes "W".
-            string result = messageTypeString.Remove(1);
-            return result;
+            return messageTypeString.Remove(1);
         }
         
         #endregion
