@@ -13,7 +13,7 @@ namespace Jaldalix.OxSettingsManager
         private readonly string _userSettingsFilesDirectory;
         private readonly string _baseSettingsFilesDirectory;
 
-        public string[] AvailableIDes
+        public string[] AvailableIds
         {
             get
             {
@@ -53,8 +53,7 @@ namespace Jaldalix.OxSettingsManager
             else
                 throw new ApplicationException(string.Format("Id {0} not supported", id));
 
-            var settings = Load(settingsFile);
-            return settings;
+            return Load(settingsFile);
         }
 
         public void SaveUserSettings(T settings, string id)

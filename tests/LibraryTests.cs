@@ -65,7 +65,7 @@ namespace WireBender.Tests
                 new XmlSerializer(typeof(DeviceSettings)).Serialize(writer, new DeviceSettings { Address = 1 });
             try
             {
-                Assert.Equal(new[] { "a" }, manager.AvailableIDes);
+                Assert.Equal(new[] { "a" }, manager.AvailableIds);
                 var settings = manager.GetSettings("a");
                 Assert.Equal(1, settings.Address);
 

@@ -55,7 +55,7 @@ namespace Jaldalix.WireBender.Models
 
       // Every stored configuration is tried. One that fails is left out of the list;
       // CreateStepMotor logs the failure.
-      foreach (var configurationName in _deviceSettingsManager.AvailableIDes)
+      foreach (var configurationName in _deviceSettingsManager.AvailableIds)
       {
         try
         {

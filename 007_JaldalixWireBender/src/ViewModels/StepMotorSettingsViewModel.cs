@@ -112,7 +112,7 @@ namespace Jaldalix.WireBender.ViewModels
             // Placeholder until the SelectedIdentifier assignment below loads the stored settings.
             _currentDeviceSettings = new DeviceSettings();
             Identifiers = new BindableCollection<String>();
-            Identifiers.AddRange(deviceSettingsManager.AvailableIDes);
+            Identifiers.AddRange(deviceSettingsManager.AvailableIds);
             // Throws if the manager reports no identifiers.
             SelectedIdentifier = Identifiers[0];
         }
