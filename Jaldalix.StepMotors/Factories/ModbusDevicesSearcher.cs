@@ -84,11 +84,11 @@ namespace Jaldalix.StepMotors.Factories
 
                         modbusDeviceInfoList.Add(new ModbusDeviceInfo(address, port));
                         
-                        Log.Write(string.Format("Compatible modbus device is found!"), this, Log.MessageType.Success);
+                        Log.Write("Compatible modbus device is found!", this, Log.MessageType.Success);
                     }
                     catch (Exception)
                     {
-                        Log.Write(string.Format("It's not compatible modbus device"), this, Log.MessageType.Warning);
+                        Log.Write("It's not compatible modbus device", this, Log.MessageType.Warning);
                     }
                 }
             }

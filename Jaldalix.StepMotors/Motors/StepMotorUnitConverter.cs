@@ -46,28 +46,28 @@ namespace Jaldalix.StepMotors.Motors
         }
 
         /// <summary>
-        /// Finds the cruise frequency f, taken as the smaller root of temp3*f^2 - time*f + |steps|
-        /// = 0. Throws when there is no real root, or when the cruise phase would last less than
-        /// 0.1 time units. The sign of steps is ignored.
+        /// Finds the cruise frequency f, taken as the smaller root of
+        /// squareCoefficient*f^2 - time*f + |steps| = 0. Throws when there is no real root, or when
+        /// the cruise phase would last less than 0.1 time units. The sign of steps is ignored.
         /// </summary>
         public static ushort CalculateFrequency(double startFrequencyRatio, double endFrequencyRatio, int steps,
             double time, ushort acceleration, ushort deceleration)
         {
-            double a = Math.Abs(steps);
+            double stepCount = Math.Abs(steps);
             double k1 = startFrequencyRatio;
             double k2 = endFrequencyRatio;
 
-            double temp1 = acceleration == 0 ? 0 : ((1 - 2 * k1 + k1 * k1) / (2 * acceleration));
-            double temp2 = deceleration == 0 ? 0 : ((1 - 2 * k2 + k2 * k2) / (2 * deceleration));
-            double temp3 = temp1 + temp2;
+            double accelerationCoefficient = acceleration == 0 ? 0 : ((1 - 2 * k1 + k1 * k1) / (2 * acceleration));
+            double decelerationCoefficient = deceleration == 0 ? 0 : ((1 - 2 * k2 + k2 * k2) / (2 * deceleration));
+            double squareCoefficient = accelerationCoefficient + decelerationCoefficient;
 
-            double d = time * time - 4 * temp3 * a;
+            double d = time * time - 4 * squareCoefficient * stepCount;
             if (d < 0)
             {
                 throw new ApplicationException("d < 0");
             }
 
-            double fSpeed = (time - Math.Sqrt(d))/(2 * temp3);
+            double fSpeed = (time - Math.Sqrt(d))/(2 * squareCoefficient);
             double t1 = acceleration == 0 ? 0 : (1 - k1) * fSpeed / acceleration;
             double t3 = deceleration == 0 ? 0 : -(k2 - 1) * fSpeed / deceleration;
 
