@@ -39,14 +39,14 @@ namespace Jaldalix.WireBender
             // Keep the original lookup before replacing it, because the replacement calls it;
             // calling BindingScope.GetNamedElements there instead would recurse without end.
             _defaultElementLookup = BindingScope.GetNamedElements;
-            BindingScope.GetNamedElements = k =>
+            BindingScope.GetNamedElements = element =>
             {
                 var elements = new List<FrameworkElement>();
-                elements.AddRange(_defaultElementLookup(k));
+                elements.AddRange(_defaultElementLookup(element));
 
                 // Named controls inside ribbon groups are added to the default result so that
                 // controls such as Connect can bind.
-                var ribbon = LookForRibbon(k);
+                var ribbon = LookForRibbon(element);
                 if (ribbon != null)
                     AppendRibbonNamedItem(ribbon, elements);
                 return elements;
@@ -58,15 +58,15 @@ namespace Jaldalix.WireBender
         /// Depth-first search. A ContentControl with DependencyObject content is searched only
         /// through its Content, not its visual children. Returns the first Ribbon found, or null.
         /// </summary>
-        private Ribbon LookForRibbon(DependencyObject k)
+        private Ribbon LookForRibbon(DependencyObject element)
         {
-            var tmp = k as ContentControl;
-            if (tmp != null && tmp.Content is DependencyObject)
-                return LookForRibbon((DependencyObject)tmp.Content);
+            var contentControl = element as ContentControl;
+            if (contentControl != null && contentControl.Content is DependencyObject)
+                return LookForRibbon((DependencyObject)contentControl.Content);
 
-            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(k); i++)
+            for (int i = 0; i < VisualTreeHelper.GetChildrenCount(element); i++)
             {
-                var child = VisualTreeHelper.GetChild(k, i);
+                var child = VisualTreeHelper.GetChild(element, i);
                 var ribbon = child as Ribbon;
                 if (ribbon != null)
                     return ribbon;
@@ -81,10 +81,10 @@ namespace Jaldalix.WireBender
 
         private void AppendRibbonNamedItem(Ribbon ribbon, List<FrameworkElement> namedElements)
         {
-            foreach (var tabs in ribbon.Tabs)
+            foreach (var tab in ribbon.Tabs)
             {
-                foreach (var group in tabs.Groups)
-                    namedElements.AddRange(_defaultElementLookup((DependencyObject)group));
+                foreach (var group in tab.Groups)
+                    namedElements.AddRange(_defaultElementLookup(group));
             }
         }
 

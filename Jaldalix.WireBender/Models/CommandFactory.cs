@@ -33,9 +33,9 @@ namespace Jaldalix.WireBender.Models
       var command = new MultiCommand(time);
       foreach (var data in datas)
       {
-        var stepmotorCommand = new ConstantMoveNumberOfStepsCommand(
+        var stepMotorCommand = new ConstantMoveNumberOfStepsCommand(
           _stepMotorRepository.GetStepMotor(data.Id), data.Movement, time, false);
-        command.AddCommand(stepmotorCommand);
+        command.AddCommand(stepMotorCommand);
       }
       return command;
     }
@@ -49,18 +49,18 @@ namespace Jaldalix.WireBender.Models
       var command = new MultiCommand(time);
       foreach (var data in datas)
       {
-        var stepmotorCommand = new AcceleratedMoveNumberOfStepsCommand(
+        var stepMotorCommand = new AcceleratedMoveNumberOfStepsCommand(
           _stepMotorRepository.GetStepMotor(data.Id), data.Movement, time, acceleration, deceleration);
-        command.AddCommand(stepmotorCommand);
+        command.AddCommand(stepMotorCommand);
       }
       return command;
     }
 
-    public ICommand CreateAcceleratedMoveCommand(MoveNumberOfStepsData data, ushort frequensy,
+    public ICommand CreateAcceleratedMoveCommand(MoveNumberOfStepsData data, ushort frequency,
                                                         ushort acceleration, ushort deceleration)
     {
       return new AcceleratedMoveNumberOfStepsCommand(_stepMotorRepository.GetStepMotor(data.Id), data.Movement,
-                                                     frequensy, acceleration, deceleration);
+                                                     frequency, acceleration, deceleration);
     }
 
     public ICommand CreateMoveToSensorCommand(MoveToSensorData data, ushort frequency, ushort acceleration)

@@ -27,8 +27,8 @@ namespace Jaldalix.WireBender.Models
 
     public int NumberOfCycles { get; set; }
     private int _cycleLastIndex;
-    private readonly Stopwatch _cycleSwatch;
-    private readonly Stopwatch _commandSwatch;
+    private readonly Stopwatch _cycleStopwatch;
+    private readonly Stopwatch _commandStopwatch;
 
     public bool ProgramIsRun
     {
@@ -62,8 +62,8 @@ namespace Jaldalix.WireBender.Models
     public ProgramController()
     {
       NumberOfCycles = 1;
-      _cycleSwatch = new Stopwatch();
-      _commandSwatch = new Stopwatch();
+      _cycleStopwatch = new Stopwatch();
+      _commandStopwatch = new Stopwatch();
     }
 
     public void StartProgram(List<ICommand> commands, Jaldalix.SelbeNia.IProgress<int> progress)
@@ -149,7 +149,7 @@ namespace Jaldalix.WireBender.Models
       // what tells subscribers about the new cycle.
       OnCurrentCycleChanged(EventArgs.Empty);
 
-      _cycleSwatch.Restart();
+      _cycleStopwatch.Restart();
       _commandIndex = 0;
       Log.Write(string.Format("*Запуск цикла #{0}", _cycleIndex));
 
@@ -163,7 +163,7 @@ namespace Jaldalix.WireBender.Models
         return;
       }
 
-      _commandSwatch.Restart();
+      _commandStopwatch.Restart();
       // Integer percentage: command 3 of 8 reports 100*3/8 = 37.
       _progress.Report(100 * (_commandIndex + 1) / _commands.Count);
       var command = _commands[_commandIndex];
@@ -195,10 +195,10 @@ namespace Jaldalix.WireBender.Models
 
     private void CompleteCycle()
     {
-      _cycleSwatch.Stop();
+      _cycleStopwatch.Stop();
       Log.Write(string.Format("*Цикл #{0} завершен за {1} с",
                               _cycleIndex,
-                              _cycleSwatch.Elapsed.TotalSeconds));
+                              _cycleStopwatch.Elapsed.TotalSeconds));
 
       _cycleIndex++;
 

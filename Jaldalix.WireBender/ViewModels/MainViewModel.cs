@@ -239,7 +239,7 @@ namespace Jaldalix.WireBender.ViewModels
             {
                 _projectName = value;
                 NotifyOfPropertyChange(() => ProjectName);
-                UpdateDispayName();
+                UpdateDisplayName();
             }
         }
 
@@ -313,17 +313,17 @@ namespace Jaldalix.WireBender.ViewModels
 
         public void UpdatePorts()
         {
-            List<String> foundedComPorts = _serialPortControl.FindCom();
+            List<String> foundComPorts = _serialPortControl.FindCom();
             // When nothing is found, the previous list and selection are kept.
-            if (foundedComPorts.Count == 0)
+            if (foundComPorts.Count == 0)
             {
                 Log.Write("Не найдено ни одного порта. Возможно, не установлен драйвер");
                 return;
             }
             ComPorts.Clear();
-            ComPorts.AddRange(foundedComPorts);
+            ComPorts.AddRange(foundComPorts);
             // Defaults to the first found port, since CanConnect needs a selection.
-            SelectedComPort = foundedComPorts.FirstOrDefault();
+            SelectedComPort = foundComPorts.FirstOrDefault();
             NotifyOfPropertyChange(() => CanConnect);
         }
 
@@ -355,7 +355,7 @@ namespace Jaldalix.WireBender.ViewModels
             // build or a declined demo check leaves them stopped but enabled.
             ClearLogOutput();
             StopAllMotors();
-            EnableAllMotor();
+            EnableAllMotors();
             Check();
 
 
@@ -522,7 +522,7 @@ namespace Jaldalix.WireBender.ViewModels
             }
         }
 
-        private void EnableAllMotor()
+        private void EnableAllMotors()
         {
             foreach (var motorControl in MotorControls)
             {
@@ -533,9 +533,9 @@ namespace Jaldalix.WireBender.ViewModels
         private void AddRealTimeControls()
         {
             MotorControls.Clear();
-            foreach (StepMotor controler in _stepMotorRepository.ConnectedMotors)
+            foreach (StepMotor motor in _stepMotorRepository.ConnectedMotors)
             {
-                MotorControls.Add(new MotorRealTimeControlViewModel(controler));
+                MotorControls.Add(new MotorRealTimeControlViewModel(motor));
             }
         }
 
@@ -614,7 +614,7 @@ namespace Jaldalix.WireBender.ViewModels
             return true;
         }
 
-        private void UpdateDispayName()
+        private void UpdateDisplayName()
         {
             // Title reads "name v.version - project"; for Intro.wb the project part is "Intro".
             DisplayName = String.Format("{0} v.{1} - {2}", _applicationName, _applicationVersion, ProjectName);

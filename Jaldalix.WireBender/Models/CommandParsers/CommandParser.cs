@@ -10,14 +10,14 @@ namespace Jaldalix.WireBender.Models.CommandParsers
         protected readonly CommandFactory CommandFactory;
 
         protected CommandParser(CommandFactory commandFactory)
-    {
+        {
             CommandFactory = commandFactory;
-    }
+        }
 
         public abstract ICommand Parse(ref string line);
 
         protected int ParseNumber(string codeLine)
-    {
+        {
             // Takes the first signed integer in the token, so "a:-200" gives -200. Digits beyond
             // the int range make Convert throw OverflowException.
             return Convert.ToInt32(Regex.Match(codeLine, "[-]?[\\d]+").Value);

@@ -127,11 +127,11 @@ namespace Jaldalix.WireBender.Models.CommandParsers
         }
         private ushort? ParseDeceleration(ref string line)
         {
-            var matchAcceleration = Regex.Match(line, "dc:[\\d]+");
-            if (matchAcceleration.Success)
+            var matchDeceleration = Regex.Match(line, "dc:[\\d]+");
+            if (matchDeceleration.Success)
             {
                 RemoveRegExpMatch(ref line, "dc:[\\d]+");
-                return (ushort)ParseNumber(matchAcceleration.Value);
+                return (ushort)ParseNumber(matchDeceleration.Value);
             }
             else
                 return null;

@@ -1,6 +1,5 @@
 using System;
 using System.Timers;
-using Jaldalix.WireBender.Models.Commands;
 using Timer = System.Timers.Timer;
 
 namespace Jaldalix.WireBender.Models.Commands
