@@ -84,7 +84,7 @@ namespace Jaldalix.WireBender
             foreach (var tab in ribbon.Tabs)
             {
                 foreach (var group in tab.Groups)
-                    namedElements.AddRange(_defaultElementLookup(group));
+                    namedElements.AddRange(_defaultElementLookup((DependencyObject)group));
             }
         }
 
